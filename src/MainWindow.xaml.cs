@@ -35,7 +35,7 @@ namespace myPMgui
                     {
                         if (Properties.Settings.Default.Language == "")
                         {
-                            Properties.Settings.Default.Language = "ru";
+                            Properties.Settings.Default.Language = "ru-RU";
                         }
                         Properties.Settings.Default.Save();
                     }

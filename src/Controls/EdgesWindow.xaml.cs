@@ -139,9 +139,9 @@ namespace myPMgui
 
             filter.ClearCondition();
             if (startActivitiesList != null && startActivitiesList.Count > 0)
-                filter.AddCondition(Filter.FilterType.BEGIN_ACTIVITY, Filter.Operator.IN, (from x in startActivitiesList select x.Id).ToList());
+                filter.AddCondition(Filter.FilterType.START, Filter.Operator.IN, (from x in startActivitiesList select x.Id).ToList());
             if (endActivitiesList != null && endActivitiesList.Count > 0)
-                filter.AddCondition(Filter.FilterType.END_ACTIVITY, Filter.Operator.IN, (from x in endActivitiesList select x.Id).ToList());
+                filter.AddCondition(Filter.FilterType.END, Filter.Operator.IN, (from x in endActivitiesList select x.Id).ToList());
 
 
             List<DgRow> selected = new List<DgRow>();

@@ -29,7 +29,7 @@ namespace myPMgui
         #endregion
 
         public static T FindChild<T>(
-            DependencyObject parent, string childName)
+            this DependencyObject parent, string childName)
                where T : DependencyObject
         {
             if (parent == null)

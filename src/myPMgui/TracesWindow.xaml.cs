@@ -91,14 +91,14 @@ namespace myPMgui {
 			List<DgRow> data = new List<DgRow>();
 			filter.ClearCondition();
 			if (cbShowOneEdgeTraces.IsChecked != true) {
-				filter.AddCondition(Filter.FilterType.HideOneEdgeTraces);
+				filter.AddCondition(Filter.FilterType.ONE_EDGE_TRACE);
 			}
 
 			if (startActivitiesList?.Count > 0) {
-				filter.AddCondition(Filter.FilterType.StartActivity, Filter.Operator.In, startActivitiesList.Select(x => x.Id).ToList());
+				filter.AddCondition(Filter.FilterType.START, Filter.Operator.IN, startActivitiesList.Select(x => x.Id).ToList());
 			}
 			if (endActivitiesList?.Count > 0) {
-				filter.AddCondition(Filter.FilterType.EndActivity, Filter.Operator.In, endActivitiesList.Select(x => x.Id).ToList());
+				filter.AddCondition(Filter.FilterType.END, Filter.Operator.IN, endActivitiesList.Select(x => x.Id).ToList());
 			}
 
 			//Save selected record
