@@ -103,6 +103,7 @@ namespace myPMlib
     internal class CsvLogWriter : IDisposable
     {
         internal const string DateFormat = "yyyy-MM-dd HH:mm:ss.fff";
+        static readonly char[] quoted = { ';', '"', '\r', '\n' };
         readonly StreamWriter writer;
         readonly Dictionary<ushort, string> names;
         readonly List<string> traceColumns;
@@ -132,7 +133,7 @@ namespace myPMlib
 
         void WriteLine(IEnumerable<string> fields)
         {
-            writer.Write(string.Join(";", fields.Select(x => x.IndexOfAny(new[] { ';', '"', '\r', '\n' }) >= 0 ? "\"" + x.Replace("\"", "\"\"") + "\"" : x)));
+            writer.Write(string.Join(";", fields.Select(x => x.IndexOfAny(quoted) >= 0 ? "\"" + x.Replace("\"", "\"\"") + "\"" : x)));
             writer.Write("\n");
         }
 
