@@ -272,6 +272,9 @@ namespace myPMgui
             var btFilter = grid.FindChild<Button>("btSelect");
             if (btFilter != null)
                 grid.Children.Remove(btFilter);
+            var tbVal = grid.FindChild<TextBox>("tbTextInput");
+            if (tbVal != null)
+                grid.Children.Remove(tbVal);
             ComboBox cbFilterOperator = grid.FindChild<ComboBox>("cbFilterOperator");
             if (cbFilterOperator == null)
             {
@@ -542,7 +545,7 @@ namespace myPMgui
         {
             Button btSelect = sender as Button;
             var selectList = btSelect.Tag as List<Activity>;
-            Grid grid = btSelect.Parent as Grid;
+            Grid grid = btSelect.Parent as Grid ?? (btSelect.Parent as StackPanel).Parent as Grid;
             ComboBox cbFilterType = grid.FindChild<ComboBox>("cbFilterType");
             var filter = ActivitiesWindow.AwFilter.ALL;
             //если выбраны фильтры START или END скрывам все не нужные активности и выбрсываем их туда
@@ -1276,7 +1279,7 @@ namespace myPMgui
                 tbSource.Text = op.FileName;
                 Properties.Settings.Default.sourceLogPath = tbSource.Text;
                 loadLogInfo();
-                btPreview.IsEnabled = logInfo.format == LogInfo.Format.CSV;
+                btPreview.IsEnabled = logInfo != null && logInfo.format == LogInfo.Format.CSV;
                 Properties.Settings.Default.Save();
             }
         }

@@ -11,7 +11,7 @@ namespace myPMgui
     {
         LogInfo logInfo;
         public bool doRemoveFile;
-        DialogResult result;
+        DialogResult result = DialogResult.NO;
         public enum DialogResult {
             YES,
             NO

@@ -51,6 +51,7 @@ namespace myPMgui {
 			}
 			formInitialized = true;
 			FillTable();
+			SelectItems(selected);
 		}
 
 		private void ClearSelected() {
@@ -69,7 +70,7 @@ namespace myPMgui {
 				ClearSelected();
 				foreach (DgRow item in dGrid.Items) {
 					int idx = dGrid.Items.IndexOf(item);
-					if (selected.Where(x => x == item.ShortGraph).ToList().Count > 0) {
+					if (selected.Where(x => x == item.TraceKey).ToList().Count > 0) {
 						dGrid.ScrollIntoView(item);
 						switch (dGrid.SelectionMode) {
 							case DataGridSelectionMode.Single:
@@ -126,7 +127,7 @@ namespace myPMgui {
 			}
 			dGrid.ItemsSource = data;
 
-			SelectItems(selectedList.Select(x => x.ShortGraph).ToList());
+			SelectItems(selectedList.Select(x => x.TraceKey).ToList());
 
 			lbRowsCnt.Content = myPMgui.Properties.Resources.rows + ": " + traces.Count.ToString();
 		}
