@@ -1096,7 +1096,7 @@ namespace myPMgui
             try
             {
                 UpdateDialogWindow w = new UpdateDialogWindow(logInfo);
-                if (logInfo.statistics.rowCnt <= 0 || (logInfo.statistics.rowCnt > 0 && w.Show() == 0))
+                if (logInfo.statistics.rowCnt <= 0 || (logInfo.statistics.rowCnt > 0 && w.Show() == UpdateDialogWindow.DialogResult.YES))
                 {
                     progress = new Progress.ProgressWindow(Properties.Resources.UpdateStatistics, false);
                     if (w.doRemoveFile)
