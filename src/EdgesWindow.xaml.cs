@@ -86,7 +86,6 @@ namespace myPMgui
 
                 foreach (DgRow row in dGrid.Items)
                 {
-                    int n = dGrid.Items.IndexOf(row);
                     if ((from x in selected where ((x.v1 == row.v1) && (x.v2 == row.v2)) select x).ToList().Count > 0)
                     {
                         dGrid.ScrollIntoView(row);
@@ -111,7 +110,6 @@ namespace myPMgui
 
             foreach (DgRow row in dGrid.Items)
             {
-                int n = dGrid.Items.IndexOf(row);
                 if (row.e.ToStringFormat(logInfo, false) == edgeName)
                 {
                     dGrid.ScrollIntoView(row);
@@ -281,7 +279,7 @@ namespace myPMgui
             timeSpanFormatter = value => TimeSpan.FromSeconds(value).ToString(@"dd\ hh\:mm\:ss");
 
             ChartValues<int> cntValues = new ChartValues<int>();
-            ChartValues<int> minTimeValues = new ChartValues<int>(); ;
+            ChartValues<int> minTimeValues = new ChartValues<int>();
             ChartValues<int> medianTimeValues = new ChartValues<int>();
             ChartValues<int> maxTimeValues = new ChartValues<int>();
             List<string> edgesNames = new List<string>();

@@ -247,7 +247,7 @@ namespace myPMgui
             Grid.SetColumn(btHelp, 3);
 
             //столбец 5
-            Button btRemoveRow = new Button() { Content = "X" + sGraphFilter.Children.Count };
+            Button btRemoveRow = new Button();
             btRemoveRow.Content = new Image() { Source = (Properties.Resources.Actions_dialog_close_icon).ToBitmapImage() };
             btRemoveRow.Click += btDelFilterRow_Click;
             grid.Children.Add(btRemoveRow);
@@ -357,7 +357,6 @@ namespace myPMgui
                 return;
             StackPanel filterInput = grid.FindChild<StackPanel>("spInput");
             Button btFilter = grid.FindChild<Button>("btSelect");
-            var filterOPerator = (myPMlib.Filter.Operator)(cbFilterOperator.SelectedValue);
 
             switch ((myPMlib.Filter.FilterType)(cbFilterType.SelectedValue))
             {
@@ -422,8 +421,6 @@ namespace myPMgui
                             var l = filterInput.FindChild<Label>("l");
                             filterInput.Children.Remove(l);
                             filterInput.Children.Remove(dp2);
-                            l = null;
-                            dp2 = null;
                         }
                     }
                     break;
@@ -495,9 +492,7 @@ namespace myPMgui
                         {
                             var l = filterInput.FindChild<Label>("l");
                             filterInput.Children.Remove(l);
-                            l = null;
                             filterInput.Children.Remove(tsEdge2);
-                            tsEdge2 = null;
                         }
                     }
                     updEdgeTimeFilter(filterInput, btFilter);
@@ -568,7 +563,6 @@ namespace myPMgui
         {
             Button btSelect = sender as Button;
             var selectList = btSelect.Tag as List<string>;
-            Grid grid = btSelect.Parent as Grid;
             TracesWindow tWindow = new TracesWindow(logInfo, TracesWindow.Mode.SELECT_MULTY, selectList);
             tWindow.ShowDialog();
             selectList = tWindow.selectResult;
@@ -580,7 +574,6 @@ namespace myPMgui
         {
             Button btSelect = sender as Button;
             var selectList = btSelect.Tag as List<myPMlib.Edge>;
-            Grid grid = btSelect.Parent as Grid;
             EdgesWindow edgeWindow = new EdgesWindow(logInfo, EdgesWindow.Mode.SELECT_MULTY, selectList);
             edgeWindow.ShowDialog();
             selectList = edgeWindow.selectResult;
@@ -594,7 +587,6 @@ namespace myPMgui
             Button btSelect = sender as Button;
             var selectList = btSelect.Tag as List<myPMlib.Edge>;
             StackPanel stackPanel = btSelect.Parent as StackPanel;
-            Grid grid = stackPanel.Parent as Grid;
             EdgesWindow edgeWindow = new EdgesWindow(logInfo, EdgesWindow.Mode.SELECT_ONE, selectList);
             edgeWindow.ShowDialog();
             selectList = edgeWindow.selectResult;
@@ -987,7 +979,6 @@ namespace myPMgui
         {
             Button btSelect = sender as Button;
             var selectList = btSelect.Tag as List<Activity>;
-            Grid grid = btSelect.Parent as Grid;
             ActivitiesWindow acWindow = new ActivitiesWindow(logInfo, ActivitiesWindow.Mode.SELECT_MULTY, selectList, ActivitiesWindow.AwFilter.ALL);
             acWindow.ShowDialog();
             selectList = acWindow.selectResult;
@@ -998,7 +989,6 @@ namespace myPMgui
         private void btSelectActivityModyfier_Click(object sender, RoutedEventArgs e)
         {
             Button btSelect = sender as Button;
-            Grid grid = btSelect.Parent as Grid;
             var selectList = btSelect.Tag as List<Activity>;
             ActivitiesWindow acWindow = new ActivitiesWindow(logInfo, ActivitiesWindow.Mode.SELECT_ONE, selectList, ActivitiesWindow.AwFilter.ALL);
             acWindow.ShowDialog();
@@ -1013,8 +1003,6 @@ namespace myPMgui
             foreach (Grid item in sGraphModifier.Children)
             {
                 var cbModifierType = item.FindChild<ComboBox>("cbModifierType");
-                var tbVal = item.FindChild<TextBox>("tbTextInput");
-                StackPanel filterInput = item.FindChild<StackPanel>("spInput");
                 if (cbModifierType.SelectedValue != null)
                 {
                     switch ((myPMlib.GraphModifiers.ModifierType)(cbModifierType.SelectedValue))
@@ -1102,8 +1090,7 @@ namespace myPMgui
                     if (w.doRemoveFile)
                         File.Delete(logInfo.GetSortedFilePath);
 
-                    LogWorker worker;
-                    worker = new LogWorker(logInfo, CultureInfo.GetCultureInfo(Properties.Settings.Default.Language));
+                    LogWorker worker = new LogWorker(logInfo, CultureInfo.GetCultureInfo(Properties.Settings.Default.Language));
 
                     Task.Run(() =>
                     {

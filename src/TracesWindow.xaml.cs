@@ -69,7 +69,6 @@ namespace myPMgui {
 			if (selected != null) {
 				ClearSelected();
 				foreach (DgRow item in dGrid.Items) {
-					int idx = dGrid.Items.IndexOf(item);
 					if (selected.Where(x => x == item.TraceKey).ToList().Count > 0) {
 						dGrid.ScrollIntoView(item);
 						switch (dGrid.SelectionMode) {
