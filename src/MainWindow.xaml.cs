@@ -603,8 +603,8 @@ namespace myPMgui
                 return;
             ComboBox cbFilterOperator = spInput.FindChild<ComboBox>("cbFilterOperator");
             var dp1 = spInput.FindChild<TimeSpanPicker>("dp1");
-            var filterOPerator = (myPMlib.Filter.Operator)(cbFilterOperator.SelectedValue);
-            switch (filterOPerator)
+            var filterOperator = (myPMlib.Filter.Operator)(cbFilterOperator.SelectedValue);
+            switch (filterOperator)
             {
                 case myPMlib.Filter.Operator.GREATER:
                 case myPMlib.Filter.Operator.GREATER_THAN:
@@ -645,8 +645,8 @@ namespace myPMgui
 
         private void btDelFilterRow_Click(object sender, RoutedEventArgs e)
         {
-            Button sen = sender as Button;
-            var grid = sen.Parent as Grid;
+            Button btRemoveRow = sender as Button;
+            var grid = btRemoveRow.Parent as Grid;
             grid.Children.Clear();
             sGraphFilter.Children.Remove(grid);
         }
@@ -668,10 +668,10 @@ namespace myPMgui
                         switch (t)
                         {
                             case Filter.FilterType.ACTIVITY:
-                                var b11 = item.FindChild<Button>("btSelect");
-                                if (b11.Tag == null)
+                                var btActivity = item.FindChild<Button>("btSelect");
+                                if (btActivity.Tag == null)
                                     continue;
-                                var activityList = (List<Activity>)(b11.Tag);
+                                var activityList = (List<Activity>)(btActivity.Tag);
                                 if (activityList.Count == 0)
                                     continue;
                                 if (cbFilterOperator.SelectedValue == null || (myPMlib.Filter.Operator)(cbFilterOperator.SelectedValue) == Filter.Operator.DEFAULT_EMPTY_FILTER_OPERATOR)
@@ -680,10 +680,10 @@ namespace myPMgui
                                 break;
                             case Filter.FilterType.START:
                             case Filter.FilterType.END:
-                                var b1 = item.FindChild<Button>("btSelect");
-                                if (b1.Tag == null)
+                                var btStartEnd = item.FindChild<Button>("btSelect");
+                                if (btStartEnd.Tag == null)
                                     continue;
-                                var activities = (List<Activity>)(b1.Tag);
+                                var activities = (List<Activity>)(btStartEnd.Tag);
                                 if (activities.Count == 0)
                                     continue;
                                 if (cbFilterOperator.SelectedValue == null || (myPMlib.Filter.Operator)(cbFilterOperator.SelectedValue) == Filter.Operator.DEFAULT_EMPTY_FILTER_OPERATOR)
@@ -705,8 +705,8 @@ namespace myPMgui
                                 ret.AddCondition(t);
                                 break;
                             case Filter.FilterType.DATETIME:
-                                var dp11 = filterInput.FindChild<DateTimePicker>("dp1");
-                                if (dp11.Value == null)
+                                var dp1 = filterInput.FindChild<DateTimePicker>("dp1");
+                                if (dp1.Value == null)
                                 {
                                     ShowMessageBox( Properties.Resources.ForFilter + " " + t +" "+ Properties.Resources.dateMustBeFilled, Properties.Resources.Attention);
                                     continue;
@@ -718,16 +718,16 @@ namespace myPMgui
                                     case Filter.Operator.GREATER_THAN:
                                     case Filter.Operator.LESS:
                                     case Filter.Operator.LESS_THAN:
-                                        ret.AddCondition(t, (Filter.Operator)(cbFilterOperator.SelectedValue), new Tuple<DateTime?, DateTime?>(dp11.Value, null));
+                                        ret.AddCondition(t, (Filter.Operator)(cbFilterOperator.SelectedValue), new Tuple<DateTime?, DateTime?>(dp1.Value, null));
                                         break;
                                     case Filter.Operator.BETWEEN:
-                                        var dp21 = filterInput.FindChild<DateTimePicker>("dp2");
-                                        if (dp21.Value == null)
+                                        var dp2 = filterInput.FindChild<DateTimePicker>("dp2");
+                                        if (dp2.Value == null)
                                         {
                                             ShowMessageBox( Properties.Resources.ForFilter + " " + t +" "+ Properties.Resources.dateMustBeFilled, Properties.Resources.Attention);
                                             continue;
                                         }
-                                        ret.AddCondition(t, (Filter.Operator)(cbFilterOperator.SelectedValue), new Tuple<DateTime?, DateTime?>(dp11.Value, dp21.Value));
+                                        ret.AddCondition(t, (Filter.Operator)(cbFilterOperator.SelectedValue), new Tuple<DateTime?, DateTime?>(dp1.Value, dp2.Value));
                                         break;
                                 }
                                 break;
@@ -743,21 +743,21 @@ namespace myPMgui
                                 if (string.IsNullOrEmpty(tbVal.Text))
                                     continue;
 
-                                KeyValuePair<string, string> val = new KeyValuePair<string, string>(((KeyValuePair<myPMlib.Filter.FilterType, string>)(cbFilterType.SelectedItem)).Value.Replace("UserTraceColumn ", "").Replace("UserTraceColumn ", ""), tbVal.Text);
-                                ret.AddCondition(t, (Filter.Operator)(cbFilterOperator.SelectedValue), val);
+                                KeyValuePair<string, string> traceColumnValue = new KeyValuePair<string, string>(((KeyValuePair<myPMlib.Filter.FilterType, string>)(cbFilterType.SelectedItem)).Value.Replace("UserTraceColumn ", "").Replace("UserTraceColumn ", ""), tbVal.Text);
+                                ret.AddCondition(t, (Filter.Operator)(cbFilterOperator.SelectedValue), traceColumnValue);
                                 break;
                             case Filter.FilterType.USER_COLUMN_EVENT:
                                 if (string.IsNullOrEmpty(tbVal.Text))
                                     continue;
 
-                                KeyValuePair<string, string> val1 = new KeyValuePair<string, string>(((KeyValuePair<myPMlib.Filter.FilterType, string>)(cbFilterType.SelectedItem)).Value.Replace("UserEventColumn ", "").Replace("UserTraceColumn ", ""), tbVal.Text);
-                                ret.AddCondition(t, (Filter.Operator)(cbFilterOperator.SelectedValue), val1);
+                                KeyValuePair<string, string> eventColumnValue = new KeyValuePair<string, string>(((KeyValuePair<myPMlib.Filter.FilterType, string>)(cbFilterType.SelectedItem)).Value.Replace("UserEventColumn ", "").Replace("UserTraceColumn ", ""), tbVal.Text);
+                                ret.AddCondition(t, (Filter.Operator)(cbFilterOperator.SelectedValue), eventColumnValue);
                                 break;
 
 
                             case Filter.FilterType.TRACE_DURATION:
-                                var dp12 = filterInput.FindChild<TimeSpanPicker>("dp1");
-                                if (dp12.Value == null)
+                                var tsDuration1 = filterInput.FindChild<TimeSpanPicker>("dp1");
+                                if (tsDuration1.Value == null)
                                 {
                                     ShowMessageBox( Properties.Resources.ForFilter + " " + t +" "+ Properties.Resources.dateMustBeFilled, Properties.Resources.Attention);
                                     continue;
@@ -769,16 +769,16 @@ namespace myPMgui
                                     case Filter.Operator.GREATER_THAN:
                                     case Filter.Operator.LESS:
                                     case Filter.Operator.LESS_THAN:
-                                        ret.AddCondition(t, (Filter.Operator)(cbFilterOperator.SelectedValue), new Tuple<TimeSpan?, TimeSpan?>(dp12.Value, null));
+                                        ret.AddCondition(t, (Filter.Operator)(cbFilterOperator.SelectedValue), new Tuple<TimeSpan?, TimeSpan?>(tsDuration1.Value, null));
                                         break;
                                     case Filter.Operator.BETWEEN:
-                                        var dp22 = filterInput.FindChild<TimeSpanPicker>("dp2");
-                                        if (dp22.Value == null)
+                                        var tsDuration2 = filterInput.FindChild<TimeSpanPicker>("dp2");
+                                        if (tsDuration2.Value == null)
                                         {
                                             ShowMessageBox( Properties.Resources.ForFilter + " " + t +" "+ Properties.Resources.dateMustBeFilled, Properties.Resources.Attention);
                                             continue;
                                         }
-                                        ret.AddCondition(t, (Filter.Operator)(cbFilterOperator.SelectedValue), new Tuple<TimeSpan?, TimeSpan?>(dp12.Value, dp22.Value));
+                                        ret.AddCondition(t, (Filter.Operator)(cbFilterOperator.SelectedValue), new Tuple<TimeSpan?, TimeSpan?>(tsDuration1.Value, tsDuration2.Value));
                                         break;
                                 }
                                 break;
@@ -801,7 +801,7 @@ namespace myPMgui
                                 }
                                 break;
                             case Filter.FilterType.TIME_BETWEEN_ACTIVITY:
-                                var dp17 = filterInput.FindChild<TimeSpanPicker>("dp1");
+                                var tsBetween = filterInput.FindChild<TimeSpanPicker>("dp1");
                                 var startFirst = filterInput.FindChild<Button>("btSelect1");
                                 if (startFirst.Tag == null)
                                     continue;
@@ -814,9 +814,9 @@ namespace myPMgui
                                 var secondActivity = ((List<Activity>)(startSecond.Tag)).Select((x) => x.Id).ToList();
                                 if (secondActivity.Count == 0)
                                     continue;
-                                if (dp17.Value == null)
+                                if (tsBetween.Value == null)
                                     continue;
-                                ret.AddCondition(t, (Filter.Operator)(cbFilterOperator.SelectedValue), new Tuple<List<ushort>, List<ushort>, TimeSpan>(firstActivity, secondActivity, (TimeSpan)(dp17.Value)));
+                                ret.AddCondition(t, (Filter.Operator)(cbFilterOperator.SelectedValue), new Tuple<List<ushort>, List<ushort>, TimeSpan>(firstActivity, secondActivity, (TimeSpan)(tsBetween.Value)));
 
                                 break;
                             case Filter.FilterType.EDGE:
@@ -838,7 +838,7 @@ namespace myPMgui
                                 }
                                 break;
                             case Filter.FilterType.EDGE_TIME:
-                                var dp18 = filterInput.FindChild<TimeSpanPicker>("dp1");
+                                var tsEdge1 = filterInput.FindChild<TimeSpanPicker>("dp1");
                                 var btEdgeTime = filterInput.FindChild<Button>("btSelect");
                                 if (btEdgeTime.Tag == null)
                                     continue;
@@ -848,11 +848,11 @@ namespace myPMgui
 
                                 if ((Filter.Operator)(cbFilterOperator.SelectedValue) == Filter.Operator.BETWEEN)
                                 {
-                                    var dp28 = filterInput.FindChild<TimeSpanPicker>("dp2");
-                                    ret.AddCondition(t, (Filter.Operator)(cbFilterOperator.SelectedValue), new Tuple<myPMlib.Edge, TimeSpan, TimeSpan?>(edgeListTime.First(), (TimeSpan)(dp18.Value), dp28.Value));
+                                    var tsEdge2 = filterInput.FindChild<TimeSpanPicker>("dp2");
+                                    ret.AddCondition(t, (Filter.Operator)(cbFilterOperator.SelectedValue), new Tuple<myPMlib.Edge, TimeSpan, TimeSpan?>(edgeListTime.First(), (TimeSpan)(tsEdge1.Value), tsEdge2.Value));
                                 }
                                 else
-                                    ret.AddCondition(t, (Filter.Operator)(cbFilterOperator.SelectedValue), new Tuple<myPMlib.Edge, TimeSpan, TimeSpan?>(edgeListTime.First(), (TimeSpan)(dp18.Value), null));
+                                    ret.AddCondition(t, (Filter.Operator)(cbFilterOperator.SelectedValue), new Tuple<myPMlib.Edge, TimeSpan, TimeSpan?>(edgeListTime.First(), (TimeSpan)(tsEdge1.Value), null));
                                 break;
                             default:
                                 Console.WriteLine("GetFilter: Не задан алгоритм для " + t.ToString());
@@ -906,26 +906,26 @@ namespace myPMgui
 
         private void btDelModyfierRow_Click(object sender, RoutedEventArgs e)
         {
-            Button sen = sender as Button;
-            var grid = sen.Parent as Grid;
+            Button btRemoveRow = sender as Button;
+            var grid = btRemoveRow.Parent as Grid;
             grid.Children.Clear();
             sGraphModifier.Children.Remove(grid);
         }
 
         private void cbModyfierType_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            ComboBox cbFilterType = sender as ComboBox;
-            Grid grid = cbFilterType.Parent as Grid;
+            ComboBox cbModifierType = sender as ComboBox;
+            Grid grid = cbModifierType.Parent as Grid;
 
             //удалим всего нафиг
-            foreach (var itemz in grid.Children)
-                if (Grid.GetColumn((UIElement)(itemz)) == 1)
+            foreach (var child in grid.Children)
+                if (Grid.GetColumn((UIElement)(child)) == 1)
                 {
-                    grid.Children.Remove((UIElement)(itemz));
+                    grid.Children.Remove((UIElement)(child));
                     break;
                 }
 
-            switch ((myPMlib.GraphModifiers.ModifierType)(cbFilterType.SelectedValue))
+            switch ((myPMlib.GraphModifiers.ModifierType)(cbModifierType.SelectedValue))
             {
                 case myPMlib.GraphModifiers.ModifierType.LEAVE_EVENTS_BETWEEN_X_AND_Y:
                     var item1 = grid.FindChild<StackPanel>("spInput");
@@ -969,7 +969,7 @@ namespace myPMgui
                     Grid.SetColumn(item2, 1);
                     break;
                 default:
-                    System.Windows.MessageBox.Show("Не задан алгоритм для " + cbFilterType.SelectedValue.ToString());
+                    System.Windows.MessageBox.Show("Не задан алгоритм для " + cbModifierType.SelectedValue.ToString());
                     break;
             }
 
@@ -1015,19 +1015,19 @@ namespace myPMgui
 
                             if (btStart.Tag != null)
                             {
-                                var listSTartL = ((List<Activity>)(btStart.Tag));
-                                if (listSTartL.Count > 0)
+                                var startActivities = ((List<Activity>)(btStart.Tag));
+                                if (startActivities.Count > 0)
                                 {
-                                    listStart = listSTartL.Select((x) => x.Id).ToList();
+                                    listStart = startActivities.Select((x) => x.Id).ToList();
                                 }
                             }
 
                             if (btEnd.Tag != null)
                             {
-                                var listEndL = ((List<Activity>)(btEnd.Tag));
-                                if (listEndL.Count > 0)
+                                var endActivities = ((List<Activity>)(btEnd.Tag));
+                                if (endActivities.Count > 0)
                                 {
-                                    listEnd = listEndL.Select((x) => x.Id).ToList();
+                                    listEnd = endActivities.Select((x) => x.Id).ToList();
                                 }
                             }
                             ret.AddModyfier((myPMlib.GraphModifiers.ModifierType)(cbModifierType.SelectedValue), new Tuple<List<ushort>, List<ushort>>(listStart, listEnd));
@@ -1036,10 +1036,10 @@ namespace myPMgui
                             var btActivity = item.FindChild<Button>("btSelect");
                             if (btActivity.Tag == null)
                                 continue;
-                            var listActivityL = ((List<Activity>)(btActivity.Tag));
-                            if (listActivityL.Count > 0)
+                            var activities = ((List<Activity>)(btActivity.Tag));
+                            if (activities.Count > 0)
                             {
-                            ret.AddModyfier((myPMlib.GraphModifiers.ModifierType)(cbModifierType.SelectedValue), listActivityL.Select((x) => x.Id).ToList());
+                            ret.AddModyfier((myPMlib.GraphModifiers.ModifierType)(cbModifierType.SelectedValue), activities.Select((x) => x.Id).ToList());
                             }
                             break;
                         default:

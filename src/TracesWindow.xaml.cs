@@ -109,15 +109,15 @@ namespace myPMgui {
 
 			ClearSelected();
 			List<Tuple<Trace, TraceData>> traces = logInfo.statistics.tracesFromFile();
-			foreach (var tt in traces) {
-				Trace graph = tt.Item1;
-				TraceData data2 = tt.Item2;
+			foreach (var trace in traces) {
+				Trace graph = trace.Item1;
+				TraceData traceData = trace.Item2;
 				if (filter.IsGraphMeetsTheCondititons(graph)) {
 					data.Add(new DgRow {
-						Cnt = data2.cnt,
-						MinTime = data2.minTime,
-						MedianTime = data2.medianTime,
-						MaxTime = data2.maxTime,
+						Cnt = traceData.cnt,
+						MinTime = traceData.minTime,
+						MedianTime = traceData.medianTime,
+						MaxTime = traceData.maxTime,
 						ShortGraph = graph.ToStringFormat(logInfo, false),
 						TraceKey = graph.ToString()
 					});
