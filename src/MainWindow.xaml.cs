@@ -33,10 +33,7 @@ namespace myPMgui
                     }
                     if (Properties.Settings.Default.Language == "")
                     {
-                        if (Properties.Settings.Default.Language == "")
-                        {
-                            Properties.Settings.Default.Language = "ru-RU";
-                        }
+                        Properties.Settings.Default.Language = "ru-RU";
                         Properties.Settings.Default.Save();
                     }
                 }
