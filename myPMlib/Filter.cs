@@ -78,7 +78,7 @@ namespace myPMlib
                     var durations = (Tuple<TimeSpan?, TimeSpan?>)value;
                     return Compare(op, rows[rows.Count - 1].datetime - rows[0].datetime, durations.Item1.Value, durations.Item2.GetValueOrDefault());
                 case FilterType.CASE_ID:
-                    return ((List<string>)value).Contains(rows[0].caseId);
+                    return ((List<string>)value).Contains(rows[0].caseId) != (op == Operator.NOT_IN);
                 case FilterType.USER_COLUMN_TRACE:
                     return IsTextMet(op, (KeyValuePair<string, string>)value, rows[0].userTraceColumns);
                 case FilterType.USER_COLUMN_EVENT:

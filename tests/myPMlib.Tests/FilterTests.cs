@@ -86,6 +86,7 @@ namespace myPMlib.Tests
             Assert.Equal("c1 c2 c4", Cases(FT.TRACE, OP.NOT_IN, new List<string> { "0,2" }));
             Assert.Equal("c1 c2 c3", Cases(FT.ONE_EDGE_TRACE, OP.DEFAULT_EMPTY_FILTER_OPERATOR, null));
             Assert.Equal("c1 c4", Cases(FT.CASE_ID, OP.IN, new List<string> { "c1", "c4" }));
+            Assert.Equal("c2 c3", Cases(FT.CASE_ID, OP.NOT_IN, new List<string> { "c1", "c4" }));
         }
 
         [Fact]
