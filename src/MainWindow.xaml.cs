@@ -62,8 +62,8 @@ namespace myPMgui
                     var res = System.Windows.MessageBox.Show(Properties.Resources.mbGvPathText, Properties.Resources.mbGvPathCaption, MessageBoxButton.OKCancel);
                     if (res == MessageBoxResult.Cancel)
                     {
-                        Close();
-                        break;
+                        Application.Current.Shutdown();
+                        return;
                     }
                     SettingsWindow settings = new SettingsWindow();
                     settings.ShowDialog();
